@@ -42,13 +42,6 @@ namespace Subassembly
                     needCompile = true;
                 }
             }
-            else
-            {
-                // Reached only when the proxy DLL exists but the template does not. In that case
-                // nothing is loaded, so the method fields and the instance stay null, and every
-                // public method then fails on Invoke.
-                return;
-            }
 
             if(needCompile)
             {

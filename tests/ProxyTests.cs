@@ -82,4 +82,13 @@ public class ProxyTests
         Assert.Contains("System.ApplicationException: Failed to compile assembly from source!", output);
         Assert.False(File.Exists(Path.Combine(folder, Proxy)));
     }
+
+    [Fact]
+    public void AProxyWithNoTemplateIsLoadedAsItIs()
+    {
+        string folder = Folder();
+        Host(folder, "");
+        File.Delete(Path.Combine(folder, Template));
+        Assert.Equal((0, Line("Draw")), Host(folder, "Draw"));
+    }
 }
