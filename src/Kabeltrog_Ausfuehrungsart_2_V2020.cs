@@ -80,8 +80,7 @@ namespace Subassembly
             try
             {
                 // Any failure from here on, including a missing type or a failed constructor, is
-                // swallowed. The fields assigned before the failure keep their values, and the
-                // rest stay null.
+                // thrown on as an ApplicationException, so the type fails to initialize with its cause.
                 Assembly a = Assembly.LoadFrom(dllFile);
                 //obtain the type information
                 Type type = a.GetType("Autodesk.SubassemblyComposer.CivilRuntime." + "Kabeltrog_Ausfuehrungsart_2_V2020", throwOnError: true);
@@ -97,8 +96,9 @@ namespace Subassembly
                 //4). create an active instance for future execution, as we need to access some injected graphical user interface
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch(Exception)
+            catch(Exception e)
             {
+                throw new System.ApplicationException("Failed to load proxy assembly " + dllFile + "!", e);
             }
         }
         
