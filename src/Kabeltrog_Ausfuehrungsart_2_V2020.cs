@@ -52,10 +52,7 @@ namespace Subassembly
                 sourceCodes = sourceCodes.Replace("%SubassemblyClassName_Proxy%", "Kabeltrog_Ausfuehrungsart_2_V2020");
                 sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "df61339591124e68853b5fe463c80bea");
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.0.613.0");
-                string winFormDll = "System.Windows.Forms.dll";
-                string csharpDll = "Microsoft.CSharp.dll";
-                string systemDll = "System.dll";                
-                string[] assembliesReferenced = {winFormDll, csharpDll, systemDll};
+                string[] assembliesReferenced = {"System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll"};
                 
                 //just to be on the safe side, remove the dll file if it exists currently; compiler should be able to replace this dll file
                 //but, we do it ourselfs here
